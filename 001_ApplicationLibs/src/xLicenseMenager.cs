@@ -22,7 +22,7 @@ namespace Application.Libs
 	{
 		const string CONFIGDATA = "cfl.data";
 
-		const string WEBSERVER = "http://licensing.example/net_config.xml";
+		public static string WEBSERVER = "http://licensing.example/net_config.xml";
 
 		private static xLicenseMenager obj = null;
 

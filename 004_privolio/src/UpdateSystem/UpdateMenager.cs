@@ -24,8 +24,8 @@ namespace privolio.UpdateSystem
 
     public class UpdateMenager
     {
-        public const string GlobalLink = "http://seltetor.example/Updates";
-        public const string PathToUpdate = "http://seltetor.example/Updates/index.php?guid={0}&ver={1}&limit={2}";
+        public static string GlobalLink = Environment.GetEnvironmentVariable("UPDATE_SERVER") ?? "http://seltetor.example/Updates";
+        public static string PathToUpdate { get { return GlobalLink + "/index.php?guid={0}&ver={1}&limit={2}"; } }
 
         public int Limit { get; set; }
 

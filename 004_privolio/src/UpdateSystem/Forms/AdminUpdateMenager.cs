@@ -18,6 +18,8 @@ namespace privolio.UpdateSystem.Forms
             InitializeComponent();
         }
 
+        public static string UpdateServer = Environment.GetEnvironmentVariable("UPDATE_SERVER") ?? "http://updates.example/Updates";
+
         public ArgsParser Arguments { get; private set; }
 
         private void AdminUpdateMenager_Load(object sender, EventArgs e)
@@ -27,7 +29,7 @@ namespace privolio.UpdateSystem.Forms
 
             try
             {
-                request = (HttpWebRequest)WebRequest.Create(string.Format("http://updates.example/Updates/index.php?guid={0}&ver={1}&limit={2}", 
+                request = (HttpWebRequest)WebRequest.Create(string.Format(UpdateServer + "/index.php?guid={0}&ver={1}&limit={2}", 
                     Arguments.Guid, Arguments.Version, 100));
 
                 wr = request.GetResponse();

@@ -1,0 +1,1 @@
+CREATE TABLE Katalogi (id INTEGER PRIMARY KEY, NameC TEXT, Rejestr INTEGER);

@@ -1,0 +1,87 @@
+using System.Xml;
+using privolio;
+using privolio.UpdateSystem;
+using Xunit;
+
+namespace Security.Tests
+{
+    public class UpdaterTests
+    {
+        [Fact]
+        public void NoArgumentsExitsWithMinus3()
+        {
+            Assert.Equal(-3, Program.Main(new string[0]));
+        }
+
+        [Fact]
+        public void ArgsParserReadsEveryArgumentAndFallsBackToUser()
+        {
+            ArgsParser ap = new ArgsParser();
+            ap.ParseArgs(new[] { "-guid=G1", "-ver=1.0.0.0", "-path=/tmp/app/", "-process=demo", "-user=Admin" });
+            Assert.Equal("G1", ap.Guid);
+            Assert.Equal("1.0.0.0", ap.Version);
+            Assert.Equal("/tmp/app/", ap.Path);
+            Assert.Equal("demo", ap.ProcessName);
+            Assert.Equal(ArgsParser.UserRights.Admin, ap.Rights);
+
+            ap.ParseArgs(new[] { "-user=Root" });
+            Assert.Equal(ArgsParser.UserRights.User, ap.Rights);
+        }
+
+        [Fact]
+        public void ServerListsNewerVersionsUpToLimitWithChecksums()
+        {
+            var server = Fixtures.StartUpdateServer("1.0.0.0", "1.1.0.0", "1.2.0.0", "1.3.0.0");
+            try
+            {
+                XmlDocument doc = new XmlDocument();
+                doc.Load(server.BaseAddress + "Updates/index.php?guid=G1&ver=1.0.0.0&limit=2");
+                ApplicationSoftwareUpdate asu = new ApplicationSoftwareUpdate("G1");
+                asu.GetApplicationUpdates(doc);
+
+                Assert.Equal(ApplicationSoftwareUpdate.ApplicationSoftwareUpdateStatus.E_OK, asu.Status);
+                Assert.Equal("Demo", asu.Name);
+                Assert.Equal("ACME", asu.Company);
+                Assert.Equal(new[] { "1.1.0.0", "1.2.0.0" }, asu.Packages.ConvertAll(p => p.Version.ToString()));
+                Assert.Equal("G1/1.1.0.0/package.zip", asu.Packages[0].Path);
+
+                string local = System.IO.Path.GetTempFileName();
+                new System.Net.WebClient().DownloadFile(server.BaseAddress + "Updates/" + asu.Packages[0].Path, local);
+                Assert.Equal(asu.Packages[0].Checksum, new UpdateMenager().getFilesMD5Hash(local));
+                Assert.Equal(asu.Packages[0].Size, (int)new System.IO.FileInfo(local).Length);
+
+                XmlDocument unknown = new XmlDocument();
+                unknown.Load(server.BaseAddress + "Updates/index.php?guid=XX&ver=1.0.0.0&limit=2");
+                ApplicationSoftwareUpdate none = new ApplicationSoftwareUpdate("XX");
+                none.GetApplicationUpdates(unknown);
+                Assert.Equal(ApplicationSoftwareUpdate.ApplicationSoftwareUpdateStatus.E_NOTFOUND, none.Status);
+                Assert.False(none.UpdateDefined);
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void CheckApplicationWaitsOnlyWhenNewerVersionExists()
+        {
+            var server = Fixtures.StartUpdateServer("1.1.0.0");
+            try
+            {
+                UpdateMenager.GlobalLink = server.BaseAddress + "Updates";
+                UpdateMenager newer = new UpdateMenager();
+                newer.CheckApplication(new ArgsParser { Guid = "G1", Version = "1.0.0.0" });
+                Assert.True(newer.WaitForResonse);
+
+                UpdateMenager current = new UpdateMenager();
+                current.CheckApplication(new ArgsParser { Guid = "G1", Version = "1.1.0.0" });
+                Assert.False(current.WaitForResonse);
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+    }
+}
