@@ -19,6 +19,8 @@ namespace Examples
                     sharpen.ImSharpenPr.Sharpen(bm, int.Parse(args[3])).Save(args[2], ImageFormat.Png);
                     Console.WriteLine("Sharpened {0} into {1}", args[1], args[2]);
                     return 0;
+                case "catalog":
+                    return Catalog(args[1]);
                 default:
                     Console.Error.WriteLine("usage: Examples.exe sharpen <in> <out.png> <weight> | license <config url> <guid> <version> | catalog <folder>");
                     return 2;
