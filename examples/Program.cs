@@ -21,6 +21,8 @@ namespace Examples
                     return 0;
                 case "catalog":
                     return Catalog(args[1]);
+                case "license":
+                    return License(args[1], args[2], args[3]);
                 default:
                     Console.Error.WriteLine("usage: Examples.exe sharpen <in> <out.png> <weight> | license <config url> <guid> <version> | catalog <folder>");
                     return 2;
