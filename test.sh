@@ -4,7 +4,8 @@ set -uo pipefail
 cd "$(dirname "$0")"
 dotnet build Security.slnx -nologo -v q || exit 1
 export MONO_IOMAP=all
-xvfb-run -a mono "$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
+# a window or thread left alive must fail the run, not hang it
+timeout 1200 xvfb-run -a mono "$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
   tests/bin/Debug/Security.Tests.dll -noshadow -noappdomain -parallel none "$@" | tee /tmp/security-tests.log
 rc=$?
 # the closing line in the plain form: N passed, N failed
