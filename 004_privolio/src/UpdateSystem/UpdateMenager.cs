@@ -309,6 +309,8 @@ namespace privolio.UpdateSystem
         {
             downloadProgressed = true;
             statusWindow = new Thread(CreateProgressWindow);
+            // pod Mono Application.Exit w Close nie kończy pętli okna postępu, więc jego wątek nie może trzymać programu
+            statusWindow.IsBackground = true;
             statusWindow.Start();
             DownloadUpdate(0);
         }

@@ -15,9 +15,6 @@ namespace privolio.UpdateSystem
 
         public UpdateProgressForm()
         {
-            // okno żyje na własnym wątku (UpdateMenager.CreateProgressWindow); pod Mono Application.Exit
-            // w UpdateMenager.Close nie kończy jego pętli, więc ten wątek nie może trzymać programu przy życiu
-            Thread.CurrentThread.IsBackground = true;
             InitializeComponent();
         }
 
