@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -13,7 +14,7 @@ namespace Security.Tests
     {
         // Starts the download as the tray menu does, answers the install question with the given
         // button and returns the application folder once the updater has closed.
-        private static string RunFlow(string button, string process)
+        private static string RunFlow(string button, string process, Action<ApplicationSoftwareUpdate> beforeDownload = null, Action<string> afterAnswer = null)
         {
             var server = Fixtures.StartUpdateServer("1.1.0.0", "1.2.0.0");
             try
@@ -23,6 +24,7 @@ namespace Security.Tests
                 UpdateMenager um = new UpdateMenager();
                 um.CheckApplication(new ArgsParser { Guid = "G1", Version = "1.0.0.0", Path = app + "/", ProcessName = process });
                 Assert.True(um.WaitForResonse);
+                beforeDownload?.Invoke((ApplicationSoftwareUpdate)typeof(UpdateMenager).GetField("asu", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(um));
 
                 new Thread(() =>
                 {
@@ -32,7 +34,9 @@ namespace Security.Tests
                         if (question != null && question.Visible)
                         {
                             Button b = (Button)question.Controls[button];
-                            question.Invoke(new Action(b.PerformClick));
+                            // a button that isn't offered can't be clicked: the question then closes as Cancel
+                            question.Invoke(new Action(() => { b.PerformClick(); question.Close(); }));
+                            afterAnswer?.Invoke(app);
                             return;
                         }
                         Thread.Sleep(100);
@@ -61,6 +65,47 @@ namespace Security.Tests
         public void CancelInstallsNothing()
         {
             Assert.False(File.Exists(Path.Combine(RunFlow("bCancel", "no-such-process"), "ver.txt")));
+        }
+
+        [Fact]
+        public void PackageWithWrongMd5IsNotInstalled()
+        {
+            string app = RunFlow("bWaitForEnd", "no-such-process", asu => asu.Packages[1].Checksum = "00000000000000000000000000000000");
+            Assert.Equal("1.1.0.0", File.ReadAllText(Path.Combine(app, "ver.txt")));
+        }
+
+        // the application's process, a copy of sleep under its own name
+        private static Process StartApplication()
+        {
+            string exe = Path.Combine(Fixtures.TempDir(), "secdemoapp");
+            File.Copy("/bin/sleep", exe);
+            Process.Start("chmod", "+x " + exe).WaitForExit();
+            return Process.Start(exe, "60");
+        }
+
+        [Fact]
+        public void CloseProcessAnswerKillsTheApplicationAndInstalls()
+        {
+            Process application = StartApplication();
+            string app = RunFlow("bCloseProcess", "secdemoapp");
+            Assert.True(application.WaitForExit(5000));
+            Assert.Equal("1.2.0.0", File.ReadAllText(Path.Combine(app, "ver.txt")));
+        }
+
+        [Fact]
+        public void WaitForEndAnswerInstallsOnceTheApplicationEnds()
+        {
+            Process application = StartApplication();
+            bool installedBeforeEnd = true;
+            string app = RunFlow("bWaitForEnd", "secdemoapp", null, dir =>
+            {
+                Thread.Sleep(2000);
+                installedBeforeEnd = File.Exists(Path.Combine(dir, "ver.txt"));
+                if (!application.HasExited)
+                    application.Kill();
+            });
+            Assert.False(installedBeforeEnd);
+            Assert.Equal("1.2.0.0", File.ReadAllText(Path.Combine(app, "ver.txt")));
         }
     }
 }

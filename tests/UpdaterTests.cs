@@ -1,6 +1,8 @@
+using System.Linq;
 using System.Xml;
 using privolio;
 using privolio.UpdateSystem;
+using privolio.UpdateSystem.Forms;
 using Xunit;
 
 namespace Security.Tests
@@ -77,6 +79,27 @@ namespace Security.Tests
                 UpdateMenager current = new UpdateMenager();
                 current.CheckApplication(new ArgsParser { Guid = "G1", Version = "1.1.0.0" });
                 Assert.False(current.WaitForResonse);
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void AdminWindowListsTheVersionsNewestFirst()
+        {
+            var server = Fixtures.StartUpdateServer("1.1.0.0", "1.2.0.0");
+            try
+            {
+                AdminUpdateMenager.UpdateServer = server.BaseAddress + "Updates";
+                using (AdminUpdateMenager aum = new AdminUpdateMenager(new ArgsParser { Guid = "G1", Version = "1.0.0.0" }))
+                {
+                    aum.Show();
+                    System.Windows.Forms.ListView lv = (System.Windows.Forms.ListView)aum.Controls["lvAvaibleVersions"];
+                    Assert.Equal(new[] { "1 Demo 1.2.0.0", "2 Demo 1.1.0.0" },
+                        lv.Items.Cast<System.Windows.Forms.ListViewItem>().Select(i => i.Text + " " + i.SubItems[1].Text + " " + i.SubItems[2].Text));
+                }
             }
             finally
             {
