@@ -40,6 +40,8 @@ namespace privolio.UpdateSystem
         private UpdateProgressForm upf;
         private int currentUpdateDownload = -1;
         private int allDownloadBytes = 0;
+        // pod Mono ikona w zasobniku należy do wątku, który ją utworzył; ukrycie jej z innego wątku zawiesza program
+        private readonly Control uiThread = new Control();
 
         public UpdateMenager()
         {
@@ -53,6 +55,7 @@ namespace privolio.UpdateSystem
             contextMenu.MenuItems.Add("Ściągnij i zainstaluj", DownloadUpdates);
             contextMenu.MenuItems.Add("-");
             contextMenu.MenuItems.Add("Zamknij", CloseApplication);
+            uiThread.CreateControl();
         }
 
         public bool WaitForResonse
@@ -122,6 +125,8 @@ namespace privolio.UpdateSystem
                         Close();
                     }));
                     tr.Start();
+                    // pod Mono dymek pokazuje się i Close kończy program tylko przy działającej pętli komunikatów
+                    Application.Run();
                 }
 
             }
@@ -163,6 +168,11 @@ namespace privolio.UpdateSystem
 
         private void Close()
         {
+            if (uiThread.InvokeRequired)
+            {
+                uiThread.BeginInvoke(new Action(Close));
+                return;
+            }
             ni.Visible = false;
             ni.Dispose();
             contextMenu.Dispose();
