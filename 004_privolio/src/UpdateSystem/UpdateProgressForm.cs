@@ -27,7 +27,15 @@ namespace privolio.UpdateSystem
         private void OnFormThread(Action action)
         {
             loaded.WaitOne();
-            BeginInvoke(action);
+            try
+            {
+                BeginInvoke(action);
+            }
+            catch (InvalidOperationException)
+            {
+                // pod Mono okno traci czasem uchwyt po błędzie rysowania GDI+; postęp przepada, ale
+                // ściąganie i instalacja, które go zgłaszają, idą dalej
+            }
         }
 
         private static int Percent(int value)
