@@ -35,6 +35,9 @@ namespace Security.Tests
 
             DataRow row = Load().myDataSet.Tables["Katalogi"].Rows[0];
             Assert.Equal("Kolory flaga=1 id=1", new BaseData((string)row["NameC"], Convert.ToInt32(row["Rejestr"]), Convert.ToInt32(row["id"])).ToString());
+
+            // a table that isn't there fails the load instead of leaving an empty DataSet
+            Assert.ThrowsAny<Exception>(() => new Menager().ConectBase("SELECT * FROM Brak", "Brak"));
         }
 
         [Fact]

@@ -1,3 +1,6 @@
+using System;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Xml;
 using privolio;
@@ -16,6 +19,20 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void UpdaterBesideTheProgramRunsWhateverTheWorkingFolder()
+        {
+            string dir = Fixtures.TempDir();
+            File.Copy(typeof(Program).Assembly.Location, Path.Combine(dir, "privolio.exe"));
+            string updater = Path.Combine(dir, "supd.exe");
+            File.WriteAllText(updater, "#!/bin/sh\nprintf '%s' \"$*\" > \"$(dirname \"$0\")/args.txt\"\n");
+            Process.Start("chmod", "+x " + updater).WaitForExit();
+
+            Process program = Process.Start(new ProcessStartInfo("mono", Path.Combine(dir, "privolio.exe")) { WorkingDirectory = Fixtures.TempDir(), UseShellExecute = false });
+            program.WaitForExit();
+            Assert.Contains("-path=" + dir, File.ReadAllText(Path.Combine(dir, "args.txt")));
+        }
+
+        [Fact]
         public void ArgsParserReadsEveryArgumentAndFallsBackToUser()
         {
             ArgsParser ap = new ArgsParser();
@@ -28,6 +45,11 @@ namespace Security.Tests
 
             ap.ParseArgs(new[] { "-user=Root" });
             Assert.Equal(ArgsParser.UserRights.User, ap.Rights);
+
+            // an option without a value leaves its setting as it was
+            ap.ParseArgs(new[] { "-ver", "-path=" });
+            Assert.Equal("1.0.0.0", ap.Version);
+            Assert.Equal("/tmp/app/", ap.Path);
         }
 
         [Fact]
@@ -58,6 +80,16 @@ namespace Security.Tests
                 none.GetApplicationUpdates(unknown);
                 Assert.Equal(ApplicationSoftwareUpdate.ApplicationSoftwareUpdateStatus.E_NOTFOUND, none.Status);
                 Assert.False(none.UpdateDefined);
+
+                XmlDocument failed = new XmlDocument();
+                failed.LoadXml("<software-update><software-update-status>500</software-update-status></software-update>");
+                Assert.Contains("E_INTERNALERROR", Assert.Throws<InvalidOperationException>(() => new ApplicationSoftwareUpdate("G1").GetApplicationUpdates(failed)).Message);
+
+                XmlDocument noChecksum = new XmlDocument();
+                noChecksum.LoadXml("<software-update><software-update-content><version path=\"G1/1.1.0.0/package.zip\" ver=\"1.1.0.0\" size=\"1\"/></software-update-content></software-update>");
+                ApplicationSoftwareUpdate unchecked_ = new ApplicationSoftwareUpdate("G1");
+                unchecked_.GetApplicationUpdates(noChecksum);
+                Assert.Null(unchecked_.Packages[0].Checksum);
             }
             finally
             {

@@ -64,14 +64,14 @@ namespace MenagerKatalogowDLL
                 //Builds insert, update, and delete commands. (When not using command builders, you must explicitly set these commands)
                 OleDbCommandBuilder myAccessCommandBuilder =
                     new OleDbCommandBuilder(myDataAdapter);
-                // On failure the error is only written to the console, so the DataSet may be left
-                // empty with no exception reaching the caller.
+                // On failure the error is written to the console and passed on to the caller.
                 myDataAdapter.Fill(myDataSet, tableName);
             }
             catch (Exception e)
             {
                 Console.WriteLine("Error: Failed to retrieve the required data from the DataBase." +
                     "\n{0}", e.Message);
+                throw;
             }
             finally
             {

@@ -41,11 +41,14 @@ namespace sharpen
             }
             catch
             {
+                bm.Dispose();
+                res.Dispose();
                 MessageBox.Show("Conversion from " + im.PixelFormat.ToString() + " to " + pf.ToString() + " is not supported.");
                 return null;
             }
             gr.DrawImage(bm, new Point(0, 0));
             gr.Dispose();
+            bm.Dispose();
             return res;
         }
 

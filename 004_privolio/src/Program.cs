@@ -55,14 +55,15 @@ namespace privolio
            
             try
             {                      
-                if (File.Exists("supd.exe"))
+                string updater = Path.Combine(Application.StartupPath, "supd.exe");
+                if (File.Exists(updater))
                 {
 
                     string guidString = AssemblyGuidString(Assembly.GetExecutingAssembly());
                     string currProcess = Process.GetCurrentProcess().ProcessName;
 
                     string parent_args = String.Format("-guid={0} -ver={1} -path={2} -process={3}", guidString, Assembly.GetExecutingAssembly().GetName().Version, Application.StartupPath + "\\", currProcess);
-                    ProcessStartInfo startInfo = new ProcessStartInfo("supd.exe", parent_args);
+                    ProcessStartInfo startInfo = new ProcessStartInfo(updater, parent_args);
                     Process parentProcess = Process.Start(startInfo);
                     parentProcess.WaitForExit();
                 }              

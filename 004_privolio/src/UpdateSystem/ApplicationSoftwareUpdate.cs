@@ -120,6 +120,10 @@ namespace privolio.UpdateSystem
             }
 
             XmlNode content = root.SelectSingleNode("software-update-content");            
+            if (content == null)
+            {
+                throw new InvalidOperationException(string.Format("Serwer nie zwrócił listy wersji, status {0}", status));
+            }
             var updates =  from XmlNode node in content.ChildNodes.Cast<XmlNode>().ToArray()
                            where node.Name.Equals("version")
                            select node;
@@ -130,7 +134,7 @@ namespace privolio.UpdateSystem
                 asi.Path = version.Attributes["path"].Value;
                 asi.Version = new Version(version.Attributes["ver"].Value);
                 asi.Size = int.Parse(version.Attributes["size"].Value);
-                asi.Checksum = version.Attributes["md5"].Value;
+                asi.Checksum = version.Attributes["md5"]?.Value;
                 
                 packages.Add(asi);
             }

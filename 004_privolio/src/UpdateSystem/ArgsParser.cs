@@ -26,6 +26,10 @@ namespace privolio.UpdateSystem
             foreach (string arg in args)
             {
                 string[] parsed_args = arg.Split(new string[] { "=" }, StringSplitOptions.RemoveEmptyEntries);
+                if (parsed_args.Length < 2)
+                {
+                    continue;
+                }
                 switch (parsed_args[0])
                 {
                     case "-guid":

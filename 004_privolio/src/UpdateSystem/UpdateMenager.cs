@@ -24,7 +24,7 @@ namespace privolio.UpdateSystem
 
     public class UpdateMenager
     {
-        public static string GlobalLink = Environment.GetEnvironmentVariable("UPDATE_SERVER") ?? "http://seltetor.example/Updates";
+        public static string GlobalLink = Environment.GetEnvironmentVariable("UPDATE_SERVER") ?? "https://seltetor.example/Updates";
         public static string PathToUpdate { get { return GlobalLink + "/index.php?guid={0}&ver={1}&limit={2}"; } }
 
         public int Limit { get; set; }
@@ -237,10 +237,13 @@ namespace privolio.UpdateSystem
                             prc.EnableRaisingEvents = true;
                             prc.Exited += (sender, e) =>
                             {
-                                ProcessActivate -= 1;
-                                ProgramSettings.Current.Log(String.Format("Proces \"{0}\" został zakonczony. Oczekiwaie na zakonczenie procesu - {1}", parentArgs.ProcessName, ProcessActivate));
-                                if (ProcessActivate <= 0)
-                                    InstallPackages();
+                                lock (procList)
+                                {
+                                    ProcessActivate -= 1;
+                                    ProgramSettings.Current.Log(String.Format("Proces \"{0}\" został zakonczony. Oczekiwaie na zakonczenie procesu - {1}", parentArgs.ProcessName, ProcessActivate));
+                                    if (ProcessActivate <= 0)
+                                        InstallPackages();
+                                }
                             };
                         }
                     }
@@ -353,6 +356,7 @@ namespace privolio.UpdateSystem
                 }
 
                 int no = 0;
+                bool installed = true;
                 foreach (var package in asu.Packages)
                 {
 
@@ -403,6 +407,7 @@ namespace privolio.UpdateSystem
                                 }
                                 catch (Exception ex)
                                 {
+                                    installed = false;
                                     ProgramSettings.Current.Log(LogStatus.Error,String.Format("Błąd kopiowania pakietu {0} => {1} (Error {2}, StackTrace: {3}", z.FileName, parentArgs.Path, ex.Message, ex.StackTrace));
                                 }
                             }
@@ -410,12 +415,16 @@ namespace privolio.UpdateSystem
                     }
                     else
                     {
+                        installed = false;
                         ProgramSettings.Current.Log(LogStatus.Warning, String.Format("Nie mogę znaleźć pakietu {0}", path));
                     }
                 
                 }
 
-                ni.ShowBalloonTip(3000, "Aktualizacje zainstalowane", "Aktualizacje zostały poprawnie zainstalowane", ToolTipIcon.Info);
+                if (installed)
+                    ni.ShowBalloonTip(3000, "Aktualizacje zainstalowane", "Aktualizacje zostały poprawnie zainstalowane", ToolTipIcon.Info);
+                else
+                    ni.ShowBalloonTip(3000, "Błąd instalacji", "Nie wszystkie aktualizacje zostały zainstalowane", ToolTipIcon.Error);
                 Thread.Sleep(3000);
 
                 if (upf != null)
@@ -434,11 +443,15 @@ namespace privolio.UpdateSystem
         void wc_DownloadFileCompleted(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
         {
             string pathFile = e.UserState as string;
-            string hashFile = getFilesMD5Hash(pathFile);
+            if (e.Error != null)
+            {
+                ProgramSettings.Current.Log(LogStatus.Error, e.Error.Message);
+            }
+            string hashFile = e.Error == null ? getFilesMD5Hash(pathFile) : string.Empty;
 
             string hashPacket = asu.Packages[currentUpdateDownload].Checksum;
 
-            ProgramSettings.Current.Log(String.Format("Ściagnięto pakiet {0}, Rozmiar {1}, status md5 {2}", asu.Packages[currentUpdateDownload].Version, asu.Packages[currentUpdateDownload].Size, hashFile.ToLower().Equals(hashPacket.ToLower())));
+            ProgramSettings.Current.Log(String.Format("Ściagnięto pakiet {0}, Rozmiar {1}, status md5 {2}", asu.Packages[currentUpdateDownload].Version, asu.Packages[currentUpdateDownload].Size, hashFile.Equals(hashPacket, StringComparison.OrdinalIgnoreCase)));
 
             if (hashPacket == null || !hashFile.Equals(hashPacket, StringComparison.OrdinalIgnoreCase))
             {

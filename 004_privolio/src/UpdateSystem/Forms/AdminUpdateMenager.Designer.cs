@@ -60,7 +60,7 @@ namespace privolio.UpdateSystem.Forms
             // 
             // chDate
             // 
-            this.chDate.Text = "Date";
+            this.chDate.Text = "MD5";
             // 
             // AdminUpdateMenager
             // 

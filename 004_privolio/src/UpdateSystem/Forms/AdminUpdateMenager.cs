@@ -18,7 +18,7 @@ namespace privolio.UpdateSystem.Forms
             InitializeComponent();
         }
 
-        public static string UpdateServer = Environment.GetEnvironmentVariable("UPDATE_SERVER") ?? "http://updates.example/Updates";
+        public static string UpdateServer = Environment.GetEnvironmentVariable("UPDATE_SERVER") ?? "https://updates.example/Updates";
 
         public ArgsParser Arguments { get; private set; }
 
