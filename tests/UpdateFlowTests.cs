@@ -24,13 +24,14 @@ namespace Security.Tests
             {
                 UpdateMenager.GlobalLink = server.BaseAddress + "Updates";
                 app = app ?? Fixtures.TempDir();
-                new Thread(() =>
-                {
-                    for (; balloons != null && !closed; Thread.Sleep(50))
-                        foreach (Form f in OpenForms())
-                            if (f.GetType().Name == "BalloonWindow" && !balloons.Contains(f.Text))
-                                balloons.Add(f.Text);
-                }) { IsBackground = true }.Start();
+                if (balloons != null)
+                    new Thread(() =>
+                    {
+                        for (; !closed; Thread.Sleep(50))
+                            foreach (Form f in OpenForms())
+                                if (f.GetType().Name == "BalloonWindow" && !balloons.Contains(f.Text))
+                                    balloons.Add(f.Text);
+                    }) { IsBackground = true }.Start();
                 UpdateMenager um = new UpdateMenager();
                 um.CheckApplication(new ArgsParser { Guid = "G1", Version = "1.0.0.0", Path = app + "/", ProcessName = process });
                 Assert.True(um.WaitForResonse);

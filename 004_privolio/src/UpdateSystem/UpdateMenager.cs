@@ -443,11 +443,15 @@ namespace privolio.UpdateSystem
         void wc_DownloadFileCompleted(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
         {
             string pathFile = e.UserState as string;
+            string hashFile = string.Empty;
             if (e.Error != null)
             {
                 ProgramSettings.Current.Log(LogStatus.Error, e.Error.Message);
             }
-            string hashFile = e.Error == null ? getFilesMD5Hash(pathFile) : string.Empty;
+            else
+            {
+                hashFile = getFilesMD5Hash(pathFile);
+            }
 
             string hashPacket = asu.Packages[currentUpdateDownload].Checksum;
 
