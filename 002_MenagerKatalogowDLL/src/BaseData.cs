@@ -9,10 +9,10 @@ namespace MenagerKatalogowDLL
         public int Rejestr { get; set; }
         public int id { get; set; }
 
-        public BaseData(string nam, int rej, int id)
+        public BaseData(string name, int rejestr, int id)
         {
-            this.NameC = nam;
-            this.Rejestr = rej;
+            this.NameC = name;
+            this.Rejestr = rejestr;
             this.id = id;
         }
 

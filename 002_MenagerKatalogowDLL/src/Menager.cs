@@ -35,16 +35,14 @@ namespace MenagerKatalogowDLL
         public void ConectBase(string strAccessSelect, string tableName)
         {
             //wyciągij ścieżkę z stringa strAccessConn
-            var v = strAccessConn.Split(new[] { "Source=" }, StringSplitOptions.None);
+            var sourceParts = strAccessConn.Split(new[] { "Source=" }, StringSplitOptions.None);
             // Throws IndexOutOfRange if "Source=" is absent from the connection string.
-            var v2 = v[1];
-            var v1 = v2.Split(';');
-            var path = v1[0];
+            var path = sourceParts[1].Split(';')[0];
             // odblokuj plik jesli jest starged-only (w innym wypadku program wywala wyjatek))
-            bool attribut = false;
+            bool isReadOnly = false;
             // Throws if the database file does not exist, before any connection is attempted.
-            attribut = (File.GetAttributes(path) & FileAttributes.ReadOnly) == FileAttributes.ReadOnly;
-            if (attribut == true)
+            isReadOnly = (File.GetAttributes(path) & FileAttributes.ReadOnly) == FileAttributes.ReadOnly;
+            if (isReadOnly == true)
             {
                 File.SetAttributes(path, File.GetAttributes(path) & ~FileAttributes.ReadOnly);
             }
@@ -96,24 +94,24 @@ namespace MenagerKatalogowDLL
             }
         }
 
-        public void Wyrejestroj(string testmojekoloryfolder, string testmojekolorymaster, string testmojekoloryWyrejestrowane)
+        public void Wyrejestroj(string workingFolder, string masterPath, string unregisteredPath)
         {
-            DirectoryInfo folder = new DirectoryInfo(testmojekoloryfolder);
+            DirectoryInfo folder = new DirectoryInfo(workingFolder);
             // Creating an existing folder does nothing, so repeated checkouts reuse it.
             folder.Create();
             
             // odblokuj katalog jesli jest starged-only (w innym wypadku program wywala wyjatek))
-            bool attribut = false;
+            bool isReadOnly = false;
             try
             {
-                attribut = (File.GetAttributes(testmojekolorymaster) & FileAttributes.ReadOnly) == FileAttributes.ReadOnly;
-                if (attribut == true)
+                isReadOnly = (File.GetAttributes(masterPath) & FileAttributes.ReadOnly) == FileAttributes.ReadOnly;
+                if (isReadOnly == true)
                 {
-                    File.SetAttributes(testmojekolorymaster, File.GetAttributes(testmojekolorymaster) & ~FileAttributes.ReadOnly);
+                    File.SetAttributes(masterPath, File.GetAttributes(masterPath) & ~FileAttributes.ReadOnly);
                 }
 
                 // Overwrites any earlier working copy at the target path.
-                File.Copy(testmojekolorymaster, testmojekoloryWyrejestrowane, true);
+                File.Copy(masterPath, unregisteredPath, true);
             }
             catch (IOException)
             {                
@@ -121,29 +119,29 @@ namespace MenagerKatalogowDLL
             }
         }
 
-        public void Zarejestruj(string testmojekoloryfolder, string testmojekolorymaster, string testmojekoloryWyrejestrowane)
+        public void Zarejestruj(string workingFolder, string masterPath, string unregisteredPath)
         {
             // odblokuj katalog jesli jest starged-only (w innym wypadku program wywala wyjatek))
-            bool attribut = false;
+            bool isReadOnly = false;
             try
             {
-                attribut = (File.GetAttributes(testmojekoloryWyrejestrowane) & FileAttributes.ReadOnly) == FileAttributes.ReadOnly;
-                if (attribut == true)
+                isReadOnly = (File.GetAttributes(unregisteredPath) & FileAttributes.ReadOnly) == FileAttributes.ReadOnly;
+                if (isReadOnly == true)
                 {
-                    File.SetAttributes(testmojekoloryWyrejestrowane, File.GetAttributes(testmojekoloryWyrejestrowane) & ~FileAttributes.ReadOnly);
+                    File.SetAttributes(unregisteredPath, File.GetAttributes(unregisteredPath) & ~FileAttributes.ReadOnly);
                 }
 
                 // The working copy replaces the master file even if the master is newer.
-                File.Copy(testmojekoloryWyrejestrowane, testmojekolorymaster, true);
+                File.Copy(unregisteredPath, masterPath, true);
 
                 // Waits until no other process holds the working copy open; if it never closes,
                 // this loop never returns.
                 while (true)
                 {
-                    if (IsFileClosed(testmojekoloryWyrejestrowane))
+                    if (IsFileClosed(unregisteredPath))
                     {
                         // Removes the whole working folder, including the file just copied back.
-                        Directory.Delete(testmojekoloryfolder, true);
+                        Directory.Delete(workingFolder, true);
                         break;
                     }
                     Thread.Sleep(2000);
@@ -174,38 +172,37 @@ namespace MenagerKatalogowDLL
             }
         }
 
-        public void Usun(string testmojekolorymaster, string testmojekoloryWyrejestrowane)
+        public void Usun(string masterPath, string unregisteredPath)
         {
-            bool attribut = false;
+            bool isReadOnly = false;
             // Each folder is checked separately, so a missing one is skipped without error.
-            if (Directory.Exists(testmojekoloryWyrejestrowane)) //jeśli katalog istnieje to go usuń
+            if (Directory.Exists(unregisteredPath)) //jeśli katalog istnieje to go usuń
             {
                 try
                 {
-                    attribut = (File.GetAttributes(testmojekoloryWyrejestrowane) & FileAttributes.ReadOnly) == FileAttributes.ReadOnly;
-                    if (attribut == true)
+                    isReadOnly = (File.GetAttributes(unregisteredPath) & FileAttributes.ReadOnly) == FileAttributes.ReadOnly;
+                    if (isReadOnly == true)
                     {
-                        File.SetAttributes(testmojekoloryWyrejestrowane, File.GetAttributes(testmojekoloryWyrejestrowane) & ~FileAttributes.ReadOnly);
+                        File.SetAttributes(unregisteredPath, File.GetAttributes(unregisteredPath) & ~FileAttributes.ReadOnly);
                     }
-                    Directory.Delete(testmojekoloryWyrejestrowane, true);                    
+                    Directory.Delete(unregisteredPath, true);                    
                 }
                 catch (IOException)
                 {
                     throw;
                 }
             }
-            if (Directory.Exists(testmojekolorymaster)) //jeśli katalog istnieje to go usuń
+            if (Directory.Exists(masterPath)) //jeśli katalog istnieje to go usuń
             {
                 try
                 {
-                    attribut = false;
-                    attribut = (File.GetAttributes(testmojekolorymaster) & FileAttributes.ReadOnly) == FileAttributes.ReadOnly;
-                    if (attribut == true)
+                    isReadOnly = (File.GetAttributes(masterPath) & FileAttributes.ReadOnly) == FileAttributes.ReadOnly;
+                    if (isReadOnly == true)
                     {
-                        File.SetAttributes(testmojekolorymaster, File.GetAttributes(testmojekolorymaster) & ~FileAttributes.ReadOnly);
+                        File.SetAttributes(masterPath, File.GetAttributes(masterPath) & ~FileAttributes.ReadOnly);
                     }
                     
-                    Directory.Delete(testmojekolorymaster, true);
+                    Directory.Delete(masterPath, true);
                 }
                 catch (IOException)
                 {
