@@ -16,13 +16,13 @@ namespace sharpen
     {
         public static System.Drawing.Bitmap Sharpen(System.Drawing.Bitmap bm, int ile)
         {
-            int[,] kernel1 = { { -1, -1, -1 }, 
-                               { -1,  0, -1 }, 
-                               { -1, -1, -1 } };
+            int[,] kernel = { { -1, -1, -1 }, 
+                              { -1,  0, -1 }, 
+                              { -1, -1, -1 } };
             // The centre weight is the only tunable value; the eight neighbours stay -1, so the
             // kernel sum is ile-8. Example: ile=9 gives sum 1, so results are not rescaled.
-            kernel1[1, 1] = ile;
-            return ImSharpen.Convolve(kernel1, bm);
+            kernel[1, 1] = ile;
+            return ImSharpen.Convolve(kernel, bm);
         }
     }
     
@@ -150,15 +150,15 @@ namespace sharpen
         public static Bitmap Convolve(int[,] kernel, Bitmap bm)
         {
             int[,] rin, gin, bin, r, g, b;
-            int radius = kernel.GetLength(0);
-            int h = radius / 2;
-            int qf = 0;
+            int size = kernel.GetLength(0);
+            int h = size / 2;
+            int divisor = 0;
             int i, j, k, l;
 
             // The divisor is the kernel sum, read transposed, which gives the same sum; a zero sum
             // becomes 1 to avoid division by zero, leaving the raw weighted sum.
-            for (i = 0; i < radius; i++) for (j = 0; j < radius; j++) qf += kernel[j, i];
-            if (qf == 0) qf = 1;
+            for (i = 0; i < size; i++) for (j = 0; j < size; j++) divisor += kernel[j, i];
+            if (divisor == 0) divisor = 1;
 
             RgbImageToArrays(bm, out rin, out gin, out bin);
             r = new int[bm.Width, bm.Height];
@@ -179,9 +179,9 @@ namespace sharpen
                         }
                     // Integer division truncates toward zero; negative results are clamped to 0
                     // only when written back to the bitmap.
-                    r[i, j] /= qf;
-                    g[i, j] /= qf;
-                    b[i, j] /= qf;
+                    r[i, j] /= divisor;
+                    g[i, j] /= divisor;
+                    b[i, j] /= divisor;
                 }
             Bitmap res;
             RgbArraysToImage(r, g, b, out res);
