@@ -124,7 +124,7 @@ namespace privolio.UpdateSystem
             {
                 throw new InvalidOperationException(string.Format("Serwer nie zwrócił listy wersji, status {0}", status));
             }
-            var updates =  from XmlNode node in content.ChildNodes.Cast<XmlNode>().ToArray()
+            var updates =  from XmlNode node in content.ChildNodes
                            where node.Name.Equals("version")
                            select node;
 

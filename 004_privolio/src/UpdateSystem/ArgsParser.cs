@@ -25,29 +25,29 @@ namespace privolio.UpdateSystem
         {
             foreach (string arg in args)
             {
-                string[] parsed_args = arg.Split(new string[] { "=" }, StringSplitOptions.RemoveEmptyEntries);
-                if (parsed_args.Length < 2)
+                string[] parsedArgs = arg.Split(new string[] { "=" }, StringSplitOptions.RemoveEmptyEntries);
+                if (parsedArgs.Length < 2)
                 {
                     continue;
                 }
-                switch (parsed_args[0])
+                switch (parsedArgs[0])
                 {
                     case "-guid":
-                        Guid = parsed_args[1];
+                        Guid = parsedArgs[1];
                         break;
                     case "-ver":
-                        Version = parsed_args[1];
+                        Version = parsedArgs[1];
                         break;
                     case "-path":
-                        Path = parsed_args[1];
+                        Path = parsedArgs[1];
                         break;
                     case "-process":
-                        ProcessName = parsed_args[1];
+                        ProcessName = parsedArgs[1];
                         break;
                     case "-user":
                         try
                         {
-                            Rights = (UserRights)Enum.Parse(typeof(UserRights), parsed_args[1]);
+                            Rights = (UserRights)Enum.Parse(typeof(UserRights), parsedArgs[1]);
                         }
                         catch (Exception)
                         {

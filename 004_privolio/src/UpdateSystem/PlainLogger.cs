@@ -15,7 +15,7 @@ namespace privolio.UpdateSystem
             this.path = path;
         }
 
-        public void WrtieLog(LogStatus status, string message)
+        public void WriteLog(LogStatus status, string message)
         {
             lock (this)
             {

@@ -32,7 +32,7 @@ namespace privolio.UpdateSystem
         {
             if (Logger != null)
             {
-                Logger.WrtieLog(status, message);
+                Logger.WriteLog(status, message);
             }
         }
 

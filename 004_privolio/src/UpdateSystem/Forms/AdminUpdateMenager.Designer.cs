@@ -21,7 +21,7 @@ namespace privolio.UpdateSystem.Forms
             this.chName = new System.Windows.Forms.ColumnHeader();
             this.chVersion = new System.Windows.Forms.ColumnHeader();
             this.chSize = new System.Windows.Forms.ColumnHeader();
-            this.chDate = new System.Windows.Forms.ColumnHeader();
+            this.chMd5 = new System.Windows.Forms.ColumnHeader();
             this.SuspendLayout();
             // 
             // lvAvaibleVersions
@@ -34,7 +34,7 @@ namespace privolio.UpdateSystem.Forms
             this.chName,
             this.chVersion,
             this.chSize,
-            this.chDate});
+            this.chMd5});
             this.lvAvaibleVersions.Location = new System.Drawing.Point(12, 12);
             this.lvAvaibleVersions.Name = "lvAvaibleVersions";
             this.lvAvaibleVersions.Size = new System.Drawing.Size(627, 210);
@@ -58,9 +58,9 @@ namespace privolio.UpdateSystem.Forms
             // 
             this.chSize.Text = "Size";
             // 
-            // chDate
+            // chMd5
             // 
-            this.chDate.Text = "MD5";
+            this.chMd5.Text = "MD5";
             // 
             // AdminUpdateMenager
             // 
@@ -82,6 +82,6 @@ namespace privolio.UpdateSystem.Forms
         private System.Windows.Forms.ColumnHeader chName;
         private System.Windows.Forms.ColumnHeader chVersion;
         private System.Windows.Forms.ColumnHeader chSize;
-        private System.Windows.Forms.ColumnHeader chDate;
+        private System.Windows.Forms.ColumnHeader chMd5;
     }
 }

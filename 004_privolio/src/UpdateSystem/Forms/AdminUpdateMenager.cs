@@ -25,41 +25,41 @@ namespace privolio.UpdateSystem.Forms
         private void AdminUpdateMenager_Load(object sender, EventArgs e)
         {
             HttpWebRequest request = null;
-            WebResponse wr = null;
+            WebResponse response = null;
 
             try
             {
                 request = (HttpWebRequest)WebRequest.Create(string.Format(UpdateServer + "/index.php?guid={0}&ver={1}&limit={2}", 
                     Arguments.Guid, Arguments.Version, 100));
 
-                wr = request.GetResponse();
-                Stream re = wr.GetResponseStream();
-                XmlDocument c = new XmlDocument();
+                response = request.GetResponse();
+                Stream stream = response.GetResponseStream();
+                XmlDocument document = new XmlDocument();
 
                 // A null stream leaves the list empty; the finally block still releases the
                 // request and response.
-                if (re == null)
+                if (stream == null)
                 {
                     return;
                 }
 
-                c.Load(re);
+                document.Load(stream);
 
-                ApplicationSoftwareUpdate e_ = new ApplicationSoftwareUpdate(Arguments.Guid);
-                e_.GetApplicationUpdates(c);
+                ApplicationSoftwareUpdate update = new ApplicationSoftwareUpdate(Arguments.Guid);
+                update.GetApplicationUpdates(document);
 
-                if (e_.UpdateDefined)
+                if (update.UpdateDefined)
                 {
                     ListViewItem item;
 
                     // Newest version is listed first.
                     foreach (ApplicationSoftwarePackage package in 
-                        e_.Packages.OrderByDescending(x => x.Version).ToList())
+                        update.Packages.OrderByDescending(x => x.Version).ToList())
                     {
                         // Row numbers come from the current item count, so they run 1, 2, 3… in
                         // the sorted order.
                         item = new ListViewItem((lvAvaibleVersions.Items.Count + 1).ToString());
-                        item.SubItems.Add(e_.Name);
+                        item.SubItems.Add(update.Name);
                         item.SubItems.Add(package.Version.ToString());
                         item.SubItems.Add(package.Size.ToString());
                         item.SubItems.Add(package.Checksum);
@@ -81,9 +81,9 @@ namespace privolio.UpdateSystem.Forms
                     request.Abort();
                 }
 
-                if (wr != null)
+                if (response != null)
                 {
-                    wr.Close();
+                    response.Close();
                 }
             }
         }
