@@ -34,7 +34,7 @@ namespace Security.Tests
                     }) { IsBackground = true }.Start();
                 UpdateMenager um = new UpdateMenager();
                 um.CheckApplication(new ArgsParser { Guid = "G1", Version = "1.0.0.0", Path = app + "/", ProcessName = process });
-                Assert.True(um.WaitForResonse);
+                Assert.True(um.WaitForResponse);
                 beforeDownload?.Invoke((ApplicationSoftwareUpdate)typeof(UpdateMenager).GetField("asu", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(um));
 
                 new Thread(() =>

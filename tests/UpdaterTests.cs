@@ -106,11 +106,11 @@ namespace Security.Tests
                 UpdateMenager.GlobalLink = server.BaseAddress + "Updates";
                 UpdateMenager newer = new UpdateMenager();
                 newer.CheckApplication(new ArgsParser { Guid = "G1", Version = "1.0.0.0" });
-                Assert.True(newer.WaitForResonse);
+                Assert.True(newer.WaitForResponse);
 
                 UpdateMenager current = new UpdateMenager();
                 current.CheckApplication(new ArgsParser { Guid = "G1", Version = "1.1.0.0" });
-                Assert.False(current.WaitForResonse);
+                Assert.False(current.WaitForResponse);
             }
             finally
             {

@@ -43,10 +43,10 @@ namespace privolio
         [STAThread]
         public static int Main(string[] args)
         {
-            string FileLogPath = Application.StartupPath + "\\" + FileLog;
-            if (File.Exists(FileLogPath))
+            string fileLogPath = Application.StartupPath + "\\" + FileLog;
+            if (File.Exists(fileLogPath))
             {
-                ProgramSettings.Current.Logger = new PlainLogger(FileLogPath);
+                ProgramSettings.Current.Logger = new PlainLogger(fileLogPath);
             }
             ProgramSettings.Current.Log("Input args: " + string.Join(" ",args)); 
 
@@ -62,15 +62,15 @@ namespace privolio
                     string guidString = AssemblyGuidString(Assembly.GetExecutingAssembly());
                     string currProcess = Process.GetCurrentProcess().ProcessName;
 
-                    string parent_args = String.Format("-guid={0} -ver={1} -path={2} -process={3}", guidString, Assembly.GetExecutingAssembly().GetName().Version, Application.StartupPath + "\\", currProcess);
-                    ProcessStartInfo startInfo = new ProcessStartInfo(updater, parent_args);
-                    Process parentProcess = Process.Start(startInfo);
-                    parentProcess.WaitForExit();
+                    string updaterArgs = String.Format("-guid={0} -ver={1} -path={2} -process={3}", guidString, Assembly.GetExecutingAssembly().GetName().Version, Application.StartupPath + "\\", currProcess);
+                    ProcessStartInfo startInfo = new ProcessStartInfo(updater, updaterArgs);
+                    Process updaterProcess = Process.Start(startInfo);
+                    updaterProcess.WaitForExit();
                 }              
             }
             catch (Exception ex)
             { 
-                //not found parent
+                //updater failed to start
                 ProgramSettings.Current.Log(LogStatus.Error, ex.Message + " -> " + ex.StackTrace);
                 return -2;
             }
@@ -94,7 +94,7 @@ namespace privolio
                     um.CheckApplication(ap);
 
 
-                    if (um.WaitForResonse)
+                    if (um.WaitForResponse)
                     {
                         
                         Application.Run();

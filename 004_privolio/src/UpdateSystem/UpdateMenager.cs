@@ -58,7 +58,7 @@ namespace privolio.UpdateSystem
             uiThread.CreateControl();
         }
 
-        public bool WaitForResonse
+        public bool WaitForResponse
         {
             get
             {
@@ -199,17 +199,16 @@ namespace privolio.UpdateSystem
             asu.Packages.ForEach(delegate (ApplicationSoftwarePackage asi) { size += asi.Size;  });
            
 
-            double temp = size / 1024.0;
-            double temp2 = temp / 1024.0;
+            double megabytes = size / 1024.0 / 1024.0;
 
             ni.Visible = true;
-            ni.ShowBalloonTip(2000, "Nowe aktualizacje", String.Format("Zostało ściągnięte {0} Mb danych w {1} pakietach", Math.Round(temp2, 2), asu.Packages.Count), ToolTipIcon.Info);
-            Process[] processIsExec = Process.GetProcessesByName(parentArgs.ProcessName);
-            ProcessActivate = processIsExec.Length;
+            ni.ShowBalloonTip(2000, "Nowe aktualizacje", String.Format("Zostało ściągnięte {0} Mb danych w {1} pakietach", Math.Round(megabytes, 2), asu.Packages.Count), ToolTipIcon.Info);
+            Process[] runningProcesses = Process.GetProcessesByName(parentArgs.ProcessName);
+            ProcessActivate = runningProcesses.Length;
 
            
             InstallQuestion iq = new InstallQuestion(asu.Name);
-            iq.ProcessAvaible = processIsExec.Length > 0;
+            iq.ProcessAvaible = runningProcesses.Length > 0;
             iq.ShowDialog();
 
             switch (iq.Result)
@@ -221,7 +220,7 @@ namespace privolio.UpdateSystem
                 case InstallQuestion.ResultCheck.WaitForEnd:
 
                     List<Process> procList = new List<Process>();
-                    procList.AddRange(processIsExec);
+                    procList.AddRange(runningProcesses);
                     for (int i = procList.Count - 1; i >= 0; i--)
                     {
                         if (procList[i].HasExited)
@@ -257,7 +256,7 @@ namespace privolio.UpdateSystem
 
                     ProgramSettings.Current.Log("Siłowe zamykanie procesu");
                     //zabicie procesów
-                    foreach (Process prc in processIsExec)
+                    foreach (Process prc in runningProcesses)
                     {
                         if (!prc.HasExited)
                         {
@@ -282,15 +281,15 @@ namespace privolio.UpdateSystem
             wc.DownloadProgressChanged += new DownloadProgressChangedEventHandler(wc_DownloadProgressChanged);
             wc.DownloadFileCompleted += new System.ComponentModel.AsyncCompletedEventHandler(wc_DownloadFileCompleted);
            
-            string nameFile = new FileInfo(asu.Packages[place].Path).Name;
+            string fileName = new FileInfo(asu.Packages[place].Path).Name;
 
-            string PathPackageDownload = string.Format("{0}\\{1}\\{2}\\", DOWNLOAD_TARGET_PATH, asu.Guid, asu.Packages[place].Version);
+            string packageFolder = string.Format("{0}\\{1}\\{2}\\", DOWNLOAD_TARGET_PATH, asu.Guid, asu.Packages[place].Version);
 
             try
             { 
-                if (!Directory.Exists(PathPackageDownload))
+                if (!Directory.Exists(packageFolder))
                 {
-                    Directory.CreateDirectory(PathPackageDownload);
+                    Directory.CreateDirectory(packageFolder);
                 }
             }
             catch (Exception ex)
@@ -298,13 +297,13 @@ namespace privolio.UpdateSystem
                 ProgramSettings.Current.Log(LogStatus.Error, ex.Message);             
             }
 
-            string PackageFilePath = string.Format("{0}\\{1}", PathPackageDownload, nameFile);
-            if (File.Exists(PackageFilePath))
+            string packageFilePath = string.Format("{0}\\{1}", packageFolder, fileName);
+            if (File.Exists(packageFilePath))
             {
-                File.Delete(PackageFilePath);
+                File.Delete(packageFilePath);
             }
            
-            wc.DownloadFileAsync(new Uri(UpdateMenager.GlobalLink +"/"+ asu.Packages[place].Path), PackageFilePath, PackageFilePath);
+            wc.DownloadFileAsync(new Uri(UpdateMenager.GlobalLink +"/"+ asu.Packages[place].Path), packageFilePath, packageFilePath);
            
         }
 
@@ -363,7 +362,7 @@ namespace privolio.UpdateSystem
                     no++;
                     if (upf != null)
                     {
-                        float progressStatus = (((float)no / (float)asu.Packages.Count) * 100f);
+                        float progressStatus = (float)no / asu.Packages.Count * 100f;
                         upf.SetBigStep((int)progressStatus);
                         upf.SetSmallLabel(String.Format("Instalacja pakietu {0} ", package.Version));
                     }
@@ -380,7 +379,7 @@ namespace privolio.UpdateSystem
                     if (File.Exists(path))
                     {
 
-                        using (ZipFile ziper = new ZipFile(path))
+                        using (ZipFile zip = new ZipFile(path))
                         {
                             if (upf != null)
                             {
@@ -388,7 +387,7 @@ namespace privolio.UpdateSystem
                             }
 
                             int countExtractZip = 0;
-                            foreach (ZipEntry z in ziper)
+                            foreach (ZipEntry entry in zip)
                             {
                                 try
                                 {
@@ -397,18 +396,18 @@ namespace privolio.UpdateSystem
                             
                                     if (upf != null)
                                     {
-                                        float g = ((float)countExtractZip / (float)ziper.Entries.Count) * 100f;
-                                        upf.SetSmallStep((int)g);
+                                        float entryProgress = (float)countExtractZip / zip.Entries.Count * 100f;
+                                        upf.SetSmallStep((int)entryProgress);
                                     }
 
-                                    z.Extract(parentArgs.Path, Ionic.Zip.ExtractExistingFileAction.OverwriteSilently);
-                                    ProgramSettings.Current.Log(String.Format("Kopiowanie pakietu {0} => {1}", z.FileName, parentArgs.Path));
+                                    entry.Extract(parentArgs.Path, Ionic.Zip.ExtractExistingFileAction.OverwriteSilently);
+                                    ProgramSettings.Current.Log(String.Format("Kopiowanie pakietu {0} => {1}", entry.FileName, parentArgs.Path));
 
                                 }
                                 catch (Exception ex)
                                 {
                                     installed = false;
-                                    ProgramSettings.Current.Log(LogStatus.Error,String.Format("Błąd kopiowania pakietu {0} => {1} (Error {2}, StackTrace: {3}", z.FileName, parentArgs.Path, ex.Message, ex.StackTrace));
+                                    ProgramSettings.Current.Log(LogStatus.Error,String.Format("Błąd kopiowania pakietu {0} => {1} (Error {2}, StackTrace: {3}", entry.FileName, parentArgs.Path, ex.Message, ex.StackTrace));
                                 }
                             }
                         }
@@ -496,17 +495,17 @@ namespace privolio.UpdateSystem
             int size = 0;
             asu.Packages.ForEach(delegate(ApplicationSoftwarePackage asi) { size += asi.Size; });
 
-            float temp = (allDownloadBytes + e.BytesReceived);
-            float FullProgressStatus = (temp / (float)size) * 100;
+            float receivedBytes = allDownloadBytes + e.BytesReceived;
+            float fullProgressStatus = receivedBytes / size * 100;
 
-            upf.SetBigStep((int)FullProgressStatus);
+            upf.SetBigStep((int)fullProgressStatus);
             upf.SetSmallStep(e.ProgressPercentage);
 
             var numberInfo = new System.Globalization.NumberFormatInfo();
             numberInfo.NumberDecimalDigits = 2;
 
 
-            upf.SetBigLabel(String.Format("Całkowity postęp ściągania {0}%", Math.Round(FullProgressStatus, 2).ToString("N",numberInfo)));
+            upf.SetBigLabel(String.Format("Całkowity postęp ściągania {0}%", Math.Round(fullProgressStatus, 2).ToString("N",numberInfo)));
             upf.SetSmallLabel(String.Format("Postęp dla pakietu {0} ({1}%)", asu.Packages[currentUpdateDownload].Version, e.ProgressPercentage));
         }
     }
