@@ -87,9 +87,9 @@ namespace Security.Tests
 
                 XmlDocument noChecksum = new XmlDocument();
                 noChecksum.LoadXml("<software-update><software-update-content><version path=\"G1/1.1.0.0/package.zip\" ver=\"1.1.0.0\" size=\"1\"/></software-update-content></software-update>");
-                ApplicationSoftwareUpdate unchecked_ = new ApplicationSoftwareUpdate("G1");
-                unchecked_.GetApplicationUpdates(noChecksum);
-                Assert.Null(unchecked_.Packages[0].Checksum);
+                ApplicationSoftwareUpdate withoutChecksum = new ApplicationSoftwareUpdate("G1");
+                withoutChecksum.GetApplicationUpdates(noChecksum);
+                Assert.Null(withoutChecksum.Packages[0].Checksum);
             }
             finally
             {
